@@ -3,7 +3,6 @@ using System.Collections.Specialized;
 using System.Configuration;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Web.UI;
-using SELROTEC.ACSystem.ACCommon.LegacyUtil;
 
 
 namespace SELROTEC.ACSystem.Fxn.Util
