@@ -309,7 +309,7 @@ class Session(socketserver.BaseRequestHandler):
                 results.append(self.statement(statement))
         except (SqlError, sqlite3.Error, ValueError) as e:
             self.fmtonly = fmtonly
-            return b''.join(t + done(s | DONE_MORE, n, c) for t, s, n, c in results) + error_token(str(e)) + done(DONE_ERROR)
+            results.append((error_token(str(e)), DONE_ERROR, 0, 0))
         results = results or [(b'', 0, 0, 0)]
         last = len(results) - 1
         return b''.join(t + done(s | (DONE_MORE if i < last else 0), n, c) for i, (t, s, n, c) in enumerate(results))

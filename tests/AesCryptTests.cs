@@ -9,24 +9,20 @@ namespace SELROTEC.ACSystem.Fxn.Util.Tests
     {
         private static readonly byte[] Salt = { 1, 2, 3, 4, 5, 6, 7, 8 };
 
-        private static byte[] Encrypt(string password, byte[] iv, byte[] data)
+        private static byte[] Transform(bool encrypt, string password, byte[] iv, byte[] data)
         {
             using (AesCrypt aes = new AesCrypt())
             using (MemoryStream dest = new MemoryStream())
             {
                 aes.InitializeCrypt(AesCrypt.DeriveKeyPbkdf2(password, Salt, 1000, aes.KeyBitSize / 8));
-                aes.Encrypt(iv, new MemoryStream(data), dest);
-                return dest.ToArray();
-            }
-        }
-
-        private static byte[] Decrypt(string password, byte[] iv, byte[] data)
-        {
-            using (AesCrypt aes = new AesCrypt())
-            using (MemoryStream dest = new MemoryStream())
-            {
-                aes.InitializeCrypt(AesCrypt.DeriveKeyPbkdf2(password, Salt, 1000, aes.KeyBitSize / 8));
-                aes.Decrypt(iv, new MemoryStream(data), dest);
+                if (encrypt)
+                {
+                    aes.Encrypt(iv, new MemoryStream(data), dest);
+                }
+                else
+                {
+                    aes.Decrypt(iv, new MemoryStream(data), dest);
+                }
                 return dest.ToArray();
             }
         }
@@ -38,10 +34,10 @@ namespace SELROTEC.ACSystem.Fxn.Util.Tests
             new Random(1).NextBytes(data);
             byte[] iv = AesCrypt.GenerateIV();
 
-            byte[] encrypted = Encrypt("secret", iv, data);
+            byte[] encrypted = Transform(true, "secret", iv, data);
 
             Assert.Equal(data.Length + 16 - data.Length % 16, encrypted.Length);
-            Assert.Equal(data, Decrypt("secret", iv, encrypted));
+            Assert.Equal(data, Transform(false, "secret", iv, encrypted));
         }
 
         [Fact]
@@ -50,12 +46,12 @@ namespace SELROTEC.ACSystem.Fxn.Util.Tests
             byte[] data = new byte[1000];
             new Random(2).NextBytes(data);
             byte[] iv = AesCrypt.GenerateIV();
-            byte[] encrypted = Encrypt("secret", iv, data);
+            byte[] encrypted = Transform(true, "secret", iv, data);
 
             byte[] decrypted = null;
             try
             {
-                decrypted = Decrypt("other", iv, encrypted);
+                decrypted = Transform(false, "other", iv, encrypted);
             }
             catch (CryptographicException)
             {
