@@ -34,7 +34,7 @@ FIXED = {'tinyint': (0x30, 0x26, 1), 'smallint': (0x34, 0x26, 2), 'int': (0x38, 
          'float': (0x3E, 0x6D, 8), 'datetime': (0x3D, 0x6F, 8)}
 VARLEN = {'nvarchar': 0xE7, 'nchar': 0xEF, 'varchar': 0xA7, 'char': 0xAF, 'varbinary': 0xA5, 'binary': 0xAD}
 ALIASES = {'integer': 'int', 'numeric': 'decimal'}
-FIXED_SIZES = {0x30: 1, 0x32: 1, 0x34: 2, 0x38: 4, 0x3B: 4, 0x3D: 8, 0x3E: 8, 0x7F: 8}
+FIXED_SIZES = {fixed: size for fixed, _, size in FIXED.values()}
 BYTELEN_TYPES = (0x26, 0x68, 0x6D, 0x6F)
 DECIMAL_TYPES = (0x6A, 0x6C)
 STRING_TYPES = (0xE7, 0xEF, 0xA7, 0xAF)
@@ -42,6 +42,8 @@ BINARY_TYPES = (0xA5, 0xAD)
 
 SPLIT = re.compile(r"'(?:[^']|'')*'|\[(?:[^\]]|\]\])*\]|(;)|\b(SET\s+\w+\s+(?:ON|OFF))\b|\b(EXEC(?:UTE)?)\b", re.I)
 NAME_PART = re.compile(r'\[((?:[^\]]|\]\])*)\]|([^.\s]+)')
+IDENTIFIER = r'(?:\[(?:[^\]]|\]\])*\]|\w+)'
+FROM = re.compile(r'\bFROM\s+(%s(?:\s*\.\s*%s)?)' % (IDENTIFIER, IDENTIFIER), re.I)
 
 
 class SqlError(Exception):
@@ -337,7 +339,7 @@ class Session(socketserver.BaseRequestHandler):
             return b'', DONE_COUNT, max(cursor.rowcount, 0), 0
         rows = [] if self.fmtonly else cursor.fetchall()
         names = [d[0] for d in cursor.description]
-        source = re.search(r'\bFROM\s+((?:\[(?:[^\]]|\]\])*\]|\w+)(?:\s*\.\s*(?:\[(?:[^\]]|\]\])*\]|\w+))?)', sql, re.I)
+        source = FROM.search(sql)
         declared = {c.name.lower(): c for c in self.table_columns(split_name(source.group(1)))} if source else {}
         columns = [declared.get(name.lower()) or inferred_column(name, [r[i] for r in rows]) for i, name in enumerate(names)]
         return self.result(columns, rows), DONE_COUNT, len(rows), 0xC1
