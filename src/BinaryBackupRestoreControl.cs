@@ -4,6 +4,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using ICSharpCode.SharpZipLib.Zip;
 
@@ -170,6 +171,8 @@ namespace SELROTEC.ACSystem.Fxn.Util
                                     memStream.Position = 0;
                                     // テーブル構造取得用にアダプターで取得したテーブルにデータを反映するため
                                     BinaryFormatter bf = new BinaryFormatter();
+                                    // バックアップが書き込む型だけを復元する
+                                    bf.Binder = new BackupSerializationBinder();
                                     List<object[]> objList = (List<object[]>)bf.Deserialize(memStream);
                                     using (DataTable dt = objList[0][0] as DataTable)
                                     {
@@ -199,6 +202,29 @@ namespace SELROTEC.ACSystem.Fxn.Util
                 }
             }
         }
+
+        /// <summary>
+        /// バックアップのバイナリファイルに含まれる型だけを許可するバインダー
+        /// </summary>
+        private sealed class BackupSerializationBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType(string.Format("{0}, {1}", typeName, assemblyName), false);
+                if (type == null || !_restoreTypeList.Contains(type))
+                {
+                    throw new SerializationException(string.Format("バックアップに含まれない型です: {0}", typeName));
+                }
+                return type;
+            }
+        }
+
+        // 行リスト、テーブル構造(DataTableとそのRemotingVersion)、DBNull(UnitySerializationHolder)、プリミティブ以外の列値の型
+        private static readonly List<Type> _restoreTypeList = new List<Type>()
+            {
+                typeof(List<object[]>), typeof(DataTable), typeof(Version), typeof(DBNull).Assembly.GetType("System.UnitySerializationHolder"),
+                typeof(Guid), typeof(DateTimeOffset)
+            };
 
         // SQLの識別子として囲む
         private static string QuoteName(string name)
