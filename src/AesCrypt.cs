@@ -78,11 +78,9 @@ namespace SELROTEC.ACSystem.Fxn.Util
         /* Generate a Key/IV pair from a password and a salt */
         static public byte[] DeriveKeyPbkdf2(string password, byte[] salt, int iteration, int len)
         {
-            Rfc2898DeriveBytes pwd = null;
-            using (pwd = new Rfc2898DeriveBytes(password, salt, iteration))
+            using (Rfc2898DeriveBytes pwd = new Rfc2898DeriveBytes(password, salt, iteration))
             {
-                byte[] key = pwd.GetBytes(len);
-                return key;
+                return pwd.GetBytes(len);
             }
         }
 
