@@ -106,8 +106,8 @@ namespace SELROTEC.ACSystem.Fxn.Util
             _alg = new AesManaged()
             {
                 Mode = System.Security.Cryptography.CipherMode.CBC,
-                BlockSize = 128,  // for AES
-                KeySize = 256,
+                BlockSize = BlockBitSize,  // for AES
+                KeySize = KeyBitSize,
                 Padding = PaddingMode.PKCS7,
             };
             _key = key;
