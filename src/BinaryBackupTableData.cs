@@ -5,9 +5,9 @@ namespace SELROTEC.ACSystem.Fxn.Util
     /// </summary>
     public class BinaryBackupTableData
     {
-        public BinaryBackupTableData(string shcema, string name)
+        public BinaryBackupTableData(string schema, string name)
         {
-            TableSchema = shcema;
+            TableSchema = schema;
             TableName = name;
         }
 
